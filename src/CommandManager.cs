@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Zenject;
+using JetBrains.Annotations;
+
+namespace Commands
+{
+    /// <summary>
+    /// Manages commands in a command pattern stack.
+    /// </summary>
+    public class CommandManager : IInitializable
+    {
+        public CommandList History;
+
+        [Inject] private DiContainer _container;
+
+        public void Initialize()
+        {
+            History = new CommandList();
+        }
+
+        public void ExecuteCommand(Command command, bool addToHistory = true, bool moveIndexerToCommand = true)
+        {
+            // add command to history, setup command index
+            if (addToHistory)
+            {
+                var storedCommand = History.AddLast(command);
+                
+                // With moveIndexerToCommand false the new command is appended but the position
+                // stays where it was.
+                if (moveIndexerToCommand)
+                    History.SetIndex(storedCommand);
+            }
+
+            // Runs after the history update, so a command is already stored while its execution
+            // starts.
+            command.ExecuteManagerCall();
+        }
+
+        public void UndoCommand([NotNull] Command command, bool removeFromHistory = true)
+        {
+            // The command is undone even when it is not in the history.
+            command.UndoManagerCall();
+
+            if (!removeFromHistory)
+                return;
+
+            if (History.FindLast(command) == null)
+                return;
+            
+            // The position must move before removal, since afterwards the node can no longer be
+            // found.
+            History.SetIndexBeforeCommand(command);
+            
+            History.Remove(command);
+        }
+
+        public bool UndoFromCurrentIndex(bool removeFromHistory = true)
+        {
+            var command = History.currentIndex?.Value;
+            
+            if (command == null)
+                return false;
+            
+            UndoCommand(command, removeFromHistory);
+                
+            // Returns false on both paths, so the result cannot tell whether anything was undone.
+            return false;
+        }
+
+        public List<Command> GetStoredCommandsOfType(List<Type> types)
+        {
+            var resultList = new List<Command>();
+            foreach (var value in History)
+            {
+                foreach (var type in types)
+                {
+                    // Exact type match: subclasses of a listed type are not included.
+                    if (value.GetType() == type)
+                    {
+                        resultList.Add(value);
+                        break;
+                    }
+                }
+            }
+            return resultList;
+        }
+        
+        public void UndoFromIndexUntilType<T>(bool undoTheTypeToo = false, bool removeFromHistory = true)
+        {
+            // Without any command of type T, nothing is undone.
+            if (!History.Any(e => e is T))
+                return;
+            
+            // Walks from newest to oldest, skipping commands newer than the current position.
+            var reversed = History.Reverse();
+
+            bool indexFound = false;
+            foreach (var c in reversed)
+            {
+                if (!indexFound)
+                {
+                    if (c == History.currentIndex.Value)
+                    {
+                        indexFound = true;
+                        UndoCommand(c, removeFromHistory);
+                    }
+                }
+                else
+                {
+                    if (c is T)
+                    {
+                        if (undoTheTypeToo)
+                            UndoCommand(History.currentIndex.Value, removeFromHistory);
+                        
+                        break;
+                    }
+
+                    UndoCommand(c, removeFromHistory);
+                }
+            }
+        }
+
+        public void CleanHistory()
+        {
+            // Leaves currentIndex pointing at a node no longer in the list.
+            History.Clear();
+        }
+
+        public T Create<T>() => _container.Instantiate<T>();
+    }
+}
