@@ -65,8 +65,7 @@ namespace Commands
             
             UndoCommand(command, removeFromHistory);
                 
-            // Returns false on both paths, so the result cannot tell whether anything was undone.
-            return false;
+            return true;
         }
 
         public List<Command> GetStoredCommandsOfType(List<Type> types)

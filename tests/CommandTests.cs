@@ -124,6 +124,16 @@ namespace Commands.Tests
         }
 
         [Fact]
+        public void UndoFromCurrentIndexTellsWhetherItUndidACommand()
+        {
+            Run<Add>(1);
+            Assert.True(_manager.UndoFromCurrentIndex());
+            Assert.Equal(0, _counter.Value);
+            Assert.Empty(_manager.History);
+            Assert.False(_manager.UndoFromCurrentIndex());
+        }
+
+        [Fact]
         public void GetStoredCommandsOfTypeListsExactTypesOldestFirst()
         {
             var a = Run<Add>(1);
