@@ -123,8 +123,8 @@ namespace Commands
 
         public void CleanHistory()
         {
-            // Leaves currentIndex pointing at a node no longer in the list.
             History.Clear();
+            History.currentIndex = null;
         }
 
         public T Create<T>() => _container.Instantiate<T>();

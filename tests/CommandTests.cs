@@ -146,6 +146,16 @@ namespace Commands.Tests
         }
 
         [Fact]
+        public void CleanHistoryLeavesNothingToUndo()
+        {
+            Run<Add>(1);
+            _manager.CleanHistory();
+            Assert.Empty(_manager.History);
+            Assert.False(_manager.UndoFromCurrentIndex());
+            Assert.Equal(1, _counter.Value);
+        }
+
+        [Fact]
         public void ResetInstanceLetsTheNextContainerBeShared()
         {
             var first = Zen.instance;
