@@ -32,7 +32,7 @@ namespace Commands
 
         public void DecrementIndex()
         {
-            
+            currentIndex = currentIndex.Previous;
         }
     }
 }

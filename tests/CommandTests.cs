@@ -156,6 +156,34 @@ namespace Commands.Tests
         }
 
         [Fact]
+        public void CommandListMovesThePosition()
+        {
+            var list = new CommandList();
+            Command a = new Add(), b = new Add();
+            var nodeA = list.AddLast(a);
+            var nodeB = list.AddLast(b);
+
+            list.SetIndex(nodeA);
+            Assert.Same(nodeA, list.currentIndex);
+            list.SetIndex(b);
+            Assert.Same(nodeB, list.currentIndex);
+            list.SetIndexBeforeCommand(new Add());
+            Assert.Same(nodeB, list.currentIndex);
+            list.SetIndexBeforeCommand(a);
+            Assert.Null(list.currentIndex);
+
+            list.SetIndex(b);
+            list.DecrementIndex();
+            Assert.Same(nodeA, list.currentIndex);
+            list.DecrementIndex();
+            Assert.Null(list.currentIndex);
+
+            list.SetIndex(b);
+            list.SetIndex(new Add());
+            Assert.Null(list.currentIndex);
+        }
+
+        [Fact]
         public void ResetInstanceLetsTheNextContainerBeShared()
         {
             var first = Zen.instance;
