@@ -111,7 +111,7 @@ namespace Commands
                     if (c is T)
                     {
                         if (undoTheTypeToo)
-                            UndoCommand(History.currentIndex.Value, removeFromHistory);
+                            UndoCommand(c, removeFromHistory);
                         
                         break;
                     }

@@ -133,6 +133,24 @@ namespace Commands.Tests
             Assert.False(_manager.UndoFromCurrentIndex());
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void UndoFromIndexUntilTypeUndoesBackToTheTypeOnce(bool removeFromHistory)
+        {
+            Run<Add>(1000);
+            _manager.UndoFromIndexUntilType<Mark>(true, removeFromHistory);
+            Assert.Equal(1000, _counter.Value);
+
+            Run<Mark>(100);
+            Run<Add>(10);
+            Run<Add>(1);
+            _manager.ExecuteCommand(Make<Add>(10000), true, moveIndexerToCommand: false);
+            _manager.UndoFromIndexUntilType<Mark>(true, removeFromHistory);
+            Assert.Equal(11000, _counter.Value);
+            Assert.Equal(removeFromHistory ? 2 : 5, _manager.History.Count);
+        }
+
         [Fact]
         public void GetStoredCommandsOfTypeListsExactTypesOldestFirst()
         {
