@@ -15,13 +15,13 @@ namespace Commands
         /// Runs through the injected manager, so a command made without injection has no manager to
         /// call.
         /// </summary>
-        public void Execute(bool addToCommandHistory = true) => CommandManager.ExecuteCommand(this, addToCommandHistory);
+        public void Execute(bool addToCommandHistory = true) => CommandManager.ExecuteCommand(this, addToCommandHistory).Forget();
 
-        internal void ExecuteManagerCall() => ExecuteInternal();
+        internal UniTask<bool> ExecuteManagerCall() => ExecuteInternal();
         
         /// <summary>
-        /// The returned task is dropped by ExecuteManagerCall, so its result is never awaited or
-        /// read.
+        /// The manager awaits the returned task: a command that returns false or throws is taken
+        /// out of the history again.
         /// </summary>
         protected internal abstract UniTask<bool> ExecuteInternal();
 

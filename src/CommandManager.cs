@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Cysharp.Threading.Tasks;
 using Zenject;
 using JetBrains.Annotations;
 
@@ -20,12 +21,14 @@ namespace Commands
             History = new CommandList();
         }
 
-        public void ExecuteCommand(Command command, bool addToHistory = true, bool moveIndexerToCommand = true)
+        public async UniTaskVoid ExecuteCommand(Command command, bool addToHistory = true, bool moveIndexerToCommand = true)
         {
+            LinkedListNode<Command> storedCommand = null;
+
             // add command to history, setup command index
             if (addToHistory)
             {
-                var storedCommand = History.AddLast(command);
+                storedCommand = History.AddLast(command);
                 
                 // With moveIndexerToCommand false the new command is appended but the position
                 // stays where it was.
@@ -34,8 +37,22 @@ namespace Commands
             }
 
             // Runs after the history update, so a command is already stored while its execution
-            // starts.
-            command.ExecuteManagerCall();
+            // starts; one that returns false or throws is taken out again, and its error reported.
+            var executed = false;
+            try
+            {
+                executed = await command.ExecuteManagerCall();
+            }
+            finally
+            {
+                if (!executed && storedCommand?.List == History)
+                {
+                    if (History.currentIndex == storedCommand)
+                        History.DecrementIndex();
+
+                    History.Remove(storedCommand);
+                }
+            }
         }
 
         public void UndoCommand([NotNull] Command command, bool removeFromHistory = true)

@@ -25,6 +25,15 @@ namespace Commands.Tests
 
     public class Mark : Add { }
 
+    public class Pending : Command
+    {
+        public readonly UniTaskCompletionSource<bool> Result = new UniTaskCompletionSource<bool>();
+
+        protected override UniTask<bool> ExecuteInternal() => Result.Task;
+
+        protected override void UndoInternal() { }
+    }
+
     // One class, so that no two tests set the static Zen.instance side by side.
     public class CommandTests
     {
@@ -93,6 +102,21 @@ namespace Commands.Tests
         {
             var a = Run<Add>(1);
             Assert.Equal(1, _counter.Value);
+            Assert.Same(a, _manager.History.currentIndex.Value);
+
+            // A command that returns false or throws, even later, is taken out again and its error reported.
+            Exception reported = null;
+            Action<Exception> report = e => reported = e;
+            UniTaskScheduler.UnobservedTaskException += report;
+            var failed = _manager.Create<Pending>();
+            var thrown = _manager.Create<Pending>();
+            failed.Execute();
+            thrown.Execute();
+            failed.Result.TrySetResult(false);
+            thrown.Result.TrySetException(new InvalidOperationException());
+            UniTaskScheduler.UnobservedTaskException -= report;
+            Assert.IsType<InvalidOperationException>(reported);
+            Assert.Equal(new[] { a }, _manager.History);
             Assert.Same(a, _manager.History.currentIndex.Value);
 
             Make<Add>(10).Execute(addToCommandHistory: false);
