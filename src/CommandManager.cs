@@ -63,14 +63,15 @@ namespace Commands
             if (!removeFromHistory)
                 return;
 
-            if (History.FindLast(command) == null)
+            var storedCommand = History.FindLast(command);
+            if (storedCommand == null)
                 return;
             
-            // The position must move before removal, since afterwards the node can no longer be
-            // found.
-            History.SetIndexBeforeCommand(command);
+            // The position must move before removal, since afterwards the node has no previous
+            // one.
+            History.SetIndex(storedCommand.Previous);
             
-            History.Remove(command);
+            History.Remove(storedCommand);
         }
 
         public bool UndoFromCurrentIndex(bool removeFromHistory = true)
