@@ -118,7 +118,7 @@ namespace Commands
             {
                 if (!indexFound)
                 {
-                    if (c == History.currentIndex.Value)
+                    if (c == History.currentIndex?.Value)
                     {
                         indexFound = true;
                         UndoCommand(c, removeFromHistory);

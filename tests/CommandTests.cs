@@ -173,6 +173,12 @@ namespace Commands.Tests
             _manager.UndoFromIndexUntilType<Mark>(true, removeFromHistory);
             Assert.Equal(11000, _counter.Value);
             Assert.Equal(removeFromHistory ? 2 : 5, _manager.History.Count);
+
+            // With no current command, nothing is undone.
+            _manager.CleanHistory();
+            _manager.ExecuteCommand(Make<Mark>(5), true, moveIndexerToCommand: false);
+            _manager.UndoFromIndexUntilType<Mark>(true, removeFromHistory);
+            Assert.Equal(11005, _counter.Value);
         }
 
         [Fact]
