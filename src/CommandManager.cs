@@ -111,10 +111,8 @@ namespace Commands
                 return;
             
             // Walks from newest to oldest, skipping commands newer than the current position.
-            var reversed = History.Reverse();
-
             bool indexFound = false;
-            foreach (var c in reversed)
+            foreach (var c in History.Reverse())
             {
                 if (!indexFound)
                 {
